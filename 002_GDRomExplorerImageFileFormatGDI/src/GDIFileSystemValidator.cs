@@ -83,7 +83,7 @@ namespace GDRomExplorer.ImageFileFormat.GDI
             // A track must hold a whole number of sectors and at least 300 of them; with 2352-byte
             // sectors that is 705600 bytes, with 2048-byte sectors 614400 bytes.
             if (track.Length % track.TrackSector.Size != 0 || track.Length / track.TrackSector.Size < TRACK_MINIMUM_SIZE_IN_SECTORS)
-                throw new DiscFormatException(String.Format("Invalid track size: {0} must be at least {1} bytes long and its size must a multiple of {2}.", Path.GetFileName(track.FileName), TRACK_MINIMUM_SIZE_IN_SECTORS, track.TrackSector.Size));
+                throw new DiscFormatException(String.Format("Invalid track size: {0} must be at least {1} bytes long and its size must a multiple of {2}.", Path.GetFileName(track.FileName), TRACK_MINIMUM_SIZE_IN_SECTORS * track.TrackSector.Size, track.TrackSector.Size));
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                 // listed.
                 if (previousTrack != null && previousTrack.Index + 1 != track.Index)
                 {
-                    throw new DiscFormatException(String.Format("Track indexes are not consecutive: track with index {0} is missing", track.Index));
+                    throw new DiscFormatException(String.Format("Track indexes are not consecutive: track with index {0} is missing", previousTrack.Index + 1));
                 }
                 previousTrack = track;
             }
