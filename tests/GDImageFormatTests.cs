@@ -3,6 +3,7 @@ using SEGATools.DiscFileSystem;
 using SEGATools.Security;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -39,7 +40,8 @@ namespace GDRomExplorer.ImageFileFormat.Tests
         [Fact]
         public void ReadsTheBootFileOfTheFirstHighDensityDataTrack()
         {
-            IDiscFileSystem disc = new GDImageBuilder().ToDiscFileSystem(image.Write());
+            string fileName = image.Write();
+            IDiscFileSystem disc = new GDImageBuilder().ToDiscFileSystem(fileName);
             InitialProgramProvider provider = new InitialProgramProvider();
 
             InitialProgram initialProgram = provider.GetInitialProgram(disc.Sessions[1].Tracks[0]);
@@ -47,6 +49,18 @@ namespace GDRomExplorer.ImageFileFormat.Tests
             Assert.Equal(new[] { 300, 310, 320 }, initialProgram.TableOfContent.Tracks.Select(track => track.Size));
             DiscFormatException error = Assert.Throws<DiscFormatException>(() => provider.GetInitialProgram(disc.Sessions[0].Tracks[0]));
             Assert.Contains("track01.bin does not contain a valid boot sector", error.Message);
+
+            // The first sector of the boot file, table included, in the track's last sector: the rest is cut off.
+            using (FileStream track = File.Open(Path.Combine(image.Folder, "track03.bin"), FileMode.Open))
+            {
+                byte[] sector = new byte[2352];
+                track.ReadExactly(sector);
+                track.Position = 299 * 2352;
+                track.Write(sector);
+            }
+            File.WriteAllText(fileName, GdiImage.Gdi.Replace("track03.bin 0", "track03.bin 703248"));
+            error = Assert.Throws<DiscFormatException>(() => new GDImageBuilder().ToDiscFileSystem(fileName));
+            Assert.Contains("track03.bin does not contain a valid boot sector", error.Message);
         }
 
         [Theory]

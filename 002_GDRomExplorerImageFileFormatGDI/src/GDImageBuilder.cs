@@ -82,9 +82,9 @@ namespace GDRomExplorer.ImageFileFormat.GDI
             short lineCount = 1;
             using (StreamReader gdiStream = new StreamReader(imageFileName))
             {
-                // The first line must be the track count alone; an empty file makes ReadLine
-                // return null and Trim throw before any format message.
-                string trackCountLine = gdiStream.ReadLine().Trim();
+                // The first line must be the track count alone; an empty file gives no line and
+                // fails the same check.
+                string trackCountLine = gdiStream.ReadLine()?.Trim();
                 if (!Int16.TryParse(trackCountLine, out trackCount))
                 {
                     throw new DiscFormatException(String.Format("Wrong track index at line {0}", lineCount));

@@ -2,6 +2,7 @@ using ImageReader.Stream;
 using SEGATools.DiscFileSystem;
 using SEGATools.Security;
 using System;
+using System.IO;
 
 namespace GDRomExplorer.ImageFileFormat.GDI
 {
@@ -20,10 +21,19 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                 using (DiscSectorStream ipStream = new DiscSectorStream(track.FileInputStream, track.TrackSector))
                 {
                     // Exactly the size of the boot file is read, starting at the track's first
-                    // sector; only the number of bytes Read actually returns can be relied on to
-                    // be filled.
+                    // sector; Read may return fewer bytes, so it is called until the buffer is
+                    // full, and a track that ends first holds no whole boot file.
                     ipBuffer = new byte[InitialProgram.IP_FILESIZE];
-                    ipStream.Read(ipBuffer, 0, ipBuffer.Length);
+                    int read = 0;
+                    int count;
+                    while (read < ipBuffer.Length && (count = ipStream.Read(ipBuffer, read, ipBuffer.Length - read)) > 0)
+                    {
+                        read += count;
+                    }
+                    if (read < ipBuffer.Length)
+                    {
+                        throw new EndOfStreamException(String.Format("Only {0} of {1} bytes of the boot file could be read", read, ipBuffer.Length));
+                    }
                 }
                 InitialProgram result = InitialProgramConverter.ToInitialProgram(ipBuffer, 0);
 
