@@ -23,13 +23,13 @@ namespace GDRomExplorer.ImageFileFormat.GDI
 
         #endregion // Fields
 
-        #region Constantes
+        #region Constants
 
         /// <summary>
         /// The minimum size in sector a data track must be when loaded in the disc drive.
         /// </summary>
         private static readonly int TRACK_MINIMUM_SIZE_IN_SECTORS = 300;
-        #endregion
+        #endregion // Constants
 
         #region Constructors
 
@@ -122,15 +122,15 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                     long previousTrackEndLBA = previousTrack.LogicalBlockAddress + previousTrack.Length / previousTrack.TrackSector.Size - 1;
                     // A 150-sector pregap is expected wherever the track type changes, for example
                     // from audio to data; between tracks of the same type none is added.
-                    int pregark = previousTrack.TrackData != track.TrackData ? 150 : 0;
+                    int pregap = previousTrack.TrackData != track.TrackData ? 150 : 0;
                     // Overlap is checked across sessions too, while the gap check below applies
                     // only within one session, since the second session starts at a fixed address
                     // far past the first.
-                    if (AreTracksOverlapping(previousTrackEndLBA + pregark, track.LogicalBlockAddress))
+                    if (AreTracksOverlapping(previousTrackEndLBA + pregap, track.LogicalBlockAddress))
                     {
                         throw new DiscFormatException(String.Format("Tracks overlap detected: track {0} overlaps track {1}", Path.GetFileName(previousTrack.FileName), Path.GetFileName(track.FileName)));
                     }
-                    else if (previousTrack.Session == track.Session && !AreTracksContinuous(previousTrackEndLBA + pregark, track.LogicalBlockAddress))
+                    else if (previousTrack.Session == track.Session && !AreTracksContinuous(previousTrackEndLBA + pregap, track.LogicalBlockAddress))
                     {
                         throw new DiscFormatException(String.Format("Gap between tracks: tracks {0} and {1} are not continuous", Path.GetFileName(previousTrack.FileName), Path.GetFileName(track.FileName)));
                     }

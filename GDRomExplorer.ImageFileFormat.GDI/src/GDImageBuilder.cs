@@ -22,7 +22,7 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                     @"(?<lba>[0-9]{1,6}?)[ \t]+" +
                     @"(?<type>0|4?)[ \t]+" +
                     @"(?<mode>2352|2048?)[ \t]+" +
-                    @"(?<filename>""." + @"+\." + @"\S{1,4}""|\S+\." + @"\S{1,4}?)[ \t]+" + // deal with track names/file names containing whitespace characters (like Tomb Raider)
+                    @"(?<filename>"".+\.\S{1,4}""|\S+\.\S{1,4}?)[ \t]+" + // deal with track names/file names containing whitespace characters (like Tomb Raider)
                     @"(?<offset>[+-]*[0-9]{1,6}?)[ \t]*$"
                     , RegexOptions.Compiled | RegexOptions.CultureInvariant | RegexOptions.IgnoreCase);
 
@@ -75,7 +75,7 @@ namespace GDRomExplorer.ImageFileFormat.GDI
         public IDiscFileSystem ToDiscFileSystem(string imageFileName)
         {
             short trackCount = 0;
-            short pairedTrackCount = 0;
+            short parsedTrackCount = 0;
             List<IDiscTrack> firstSessionTracks = new List<IDiscTrack>();
             List<IDiscTrack> secondSessionTracks = new List<IDiscTrack>();
 
@@ -202,14 +202,14 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                         }
                         // Counts parsed tracks regardless of session, to compare with the count
                         // given in the header.
-                        pairedTrackCount++;
+                        parsedTrackCount++;
 
                         lineCount++;
                     }
                 }
-                if (trackCount != pairedTrackCount)
+                if (trackCount != parsedTrackCount)
                 {
-                    throw new DiscFormatException(String.Format("Number of tracks doesn't match: expected {0}, got {1}", trackCount, pairedTrackCount));
+                    throw new DiscFormatException(String.Format("Number of tracks doesn't match: expected {0}, got {1}", trackCount, parsedTrackCount));
                 }
             }
 

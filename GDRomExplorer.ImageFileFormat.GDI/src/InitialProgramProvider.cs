@@ -35,9 +35,7 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                         throw new EndOfStreamException(String.Format("Only {0} of {1} bytes of the boot file could be read", read, ipBuffer.Length));
                     }
                 }
-                InitialProgram result = InitialProgramConverter.ToInitialProgram(ipBuffer, 0);
-
-                return result;
+                return InitialProgramConverter.ToInitialProgram(ipBuffer, 0);
             }
             catch (Exception ex)
             {
