@@ -21,15 +21,10 @@ namespace GDRomExplorer.ImageFileFormat.GDI
                 using (DiscSectorStream ipStream = new DiscSectorStream(track.FileInputStream, track.TrackSector))
                 {
                     // Exactly the size of the boot file is read, starting at the track's first
-                    // sector; Read may return fewer bytes, so it is called until the buffer is
-                    // full, and a track that ends first holds no whole boot file.
+                    // sector; Read gives fewer bytes only when the track ends first, and such a
+                    // track holds no whole boot file.
                     ipBuffer = new byte[InitialProgram.IP_FILESIZE];
-                    int read = 0;
-                    int count;
-                    while (read < ipBuffer.Length && (count = ipStream.Read(ipBuffer, read, ipBuffer.Length - read)) > 0)
-                    {
-                        read += count;
-                    }
+                    int read = ipStream.Read(ipBuffer, 0, ipBuffer.Length);
                     if (read < ipBuffer.Length)
                     {
                         throw new EndOfStreamException(String.Format("Only {0} of {1} bytes of the boot file could be read", read, ipBuffer.Length));
